@@ -69,10 +69,9 @@ namespace LibLicenseManager
         public async Task<object> AddLicense(dynamic input)
         {
             IntPtr inst = CreateInstance(input.path);
-            AddLicense(inst, input.xml);
+            var res = AddLicense(inst, input.xml);
             DisposeInstance(inst);
-            // Always reports true, whatever AddLicense returned.
-            return true;
+            return res;
         }
 
         public async Task<object> GetLicenseXML(dynamic input)
