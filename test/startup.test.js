@@ -1,4 +1,4 @@
-const test = require('node:test');
+const { test, after } = require('node:test');
 const assert = require('node:assert');
 const fs = require('node:fs');
 const os = require('node:os');
@@ -8,7 +8,10 @@ const edge = require('edge-js');
 const assemblyFile = path.join(__dirname, '..', 'bin', 'LibLicenseManager.dll');
 const call = (methodName, input) =>
   edge.func({ assemblyFile, typeName: 'LibLicenseManager.Startup', methodName })(input, true);
-const store = () => path.join(fs.mkdtempSync(path.join(os.tmpdir(), 'license-')), 'licenses.xml');
+const dir = fs.mkdtempSync(path.join(os.tmpdir(), 'license-'));
+after(() => fs.rmSync(dir, { recursive: true }));
+let stores = 0;
+const store = () => path.join(dir, `licenses${stores++}.xml`);
 
 test('AddLicense stores licences that GetLicenseXML returns in order', () => {
   const p = store();
@@ -35,6 +38,6 @@ test('VerifyLicenseXML refuses a stored licence', () => {
 });
 
 test('AddLicense returns false when the store cannot be written', () => {
-  const p = path.join(path.dirname(store()), 'missing', 'licenses.xml');
+  const p = path.join(dir, 'missing', 'licenses.xml');
   assert.strictEqual(call('AddLicense', { path: p, xml: '<license/>' }), false);
 });
