@@ -63,7 +63,7 @@ namespace LibLicenseManager
             Console.WriteLine("VerifyLicenseXML result: {0}", res);
             DisposeInstance(inst);
             // The native call returns 0 on success; any other code maps to false.
-            return (res == 0) ? true : false;
+            return res == 0;
         }
 
         public async Task<object> AddLicense(dynamic input)
